@@ -479,7 +479,7 @@ public class CameraController : MonoBehaviour {
         // all exist nothing is saved.
         for (int i = 1; i < 1000; i++) {
             string fileName = string.Format(fileFormat, i);
-            if (!System.IO.File.Exists(Application.dataPath + @"\..\" + fileName)) {
+            if (!System.IO.File.Exists(Application.dataPath + "/../" + fileName)) {
                 bool isShowing = VRSettings.showDeviceView;
                 VRSettings.showDeviceView = true;
 
@@ -510,7 +510,7 @@ public class CameraController : MonoBehaviour {
 
                 // Save the PNG
                 byte[] bytes = screenShot.EncodeToPNG();
-                System.IO.File.WriteAllBytes(Application.dataPath + @"\..\" + fileName, bytes);
+                System.IO.File.WriteAllBytes(Application.dataPath + "/../" + fileName, bytes);
                 Destroy(rt);
                 VRSettings.showDeviceView = isShowing;
 
