@@ -72,7 +72,7 @@ public class Viewer {
         for (int i = 0; i < 2; i++) {
             Controllers[i] = Child(ViveRig.transform, i == 0 ? "Left" : "Right", 0);
             Controllers[i].localPosition = new Vector3(i == 0 ? -0.2f : 0.2f, 1f, 0.3f);
-            Controllers[i].gameObject.AddComponent<SteamVR_TrackedObject>().index = oculus ? 0 : i + 1;
+            Controllers[i].gameObject.AddComponent<SteamVR_TrackedObject>().index = oculus ? 0 : i + 1; // no runtime tracks nothing
             Child(Controllers[i], "Model", 0);
             Child(Controllers[i], "Labels", 0);
         }
