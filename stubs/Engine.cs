@@ -34,7 +34,7 @@ namespace UnityEngine {
                 return;
             }
             foreach (MonoBehaviour behaviour in components.OfType<MonoBehaviour>().ToArray()) {
-                if (!behaviour.awoken && !behaviour.destroyed && behaviour.gameObject.activeInHierarchy) {
+                if (!behaviour.awoken && behaviour.gameObject.activeInHierarchy) {
                     behaviour.awoken = true;
                     behaviour.Send("Awake");
                 }
@@ -69,7 +69,7 @@ namespace UnityEngine {
         }
 
         private static MonoBehaviour[] Running() {
-            return components.OfType<MonoBehaviour>().Where(b => b.enabled && !b.destroyed && b.gameObject.activeInHierarchy).ToArray();
+            return components.OfType<MonoBehaviour>().Where(b => b.enabled && b.gameObject.activeInHierarchy).ToArray();
         }
 
         /// <summary>Runs the routine up to its next yield and keeps it while it goes on.</summary>
