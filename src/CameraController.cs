@@ -27,10 +27,10 @@ public class CameraController : MonoBehaviour {
     private Vector3 startScale;
     private int activeLayer = 1;
     /// <summary>
-    /// Highest valid value of activeLayer, not a count: layers 0 to 7 inclusive are cycled, so
+    /// Highest valid value of activeLayer: layers 0 to 7 inclusive are cycled, so
     /// ships needs at least eight entries.
     /// </summary>
-    private int layerCount = 7;
+    private int lastLayer = 7;
     private float movementRate;
     private float distance;
     private Transform stars;
@@ -348,13 +348,13 @@ public class CameraController : MonoBehaviour {
         // Count up or down, looping around if necessary
         if ( isForward ) {
             activeLayer++;
-            if ( activeLayer > layerCount ) {
+            if ( activeLayer > lastLayer ) {
                 activeLayer = 0;
             }
         } else {
             activeLayer--;
             if ( activeLayer < 0 ) {
-                activeLayer = layerCount;
+                activeLayer = lastLayer;
             }
         }
 
