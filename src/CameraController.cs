@@ -60,7 +60,7 @@ public class CameraController : MonoBehaviour {
         {
             Camera.main.nearClipPlane = 1f;
         }
-        else if (Vector3.Distance(transform.position, allShips.position) < 10f)
+        else if (distance < 10f)
         {
             Camera.main.nearClipPlane = 0.01f;
         }
