@@ -7,7 +7,7 @@ using UnityEngine;
 public class PulseLight : MonoBehaviour {
     private Renderer _renderer;
     private Material _material;
-    private Color _lowColor = new Color(0f, 0f, 0f);
+    private Color _lowColor = Color.black;
     private Material[] _materials;
     private Color[] _highColors;
     private float t;
