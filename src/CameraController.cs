@@ -27,8 +27,8 @@ public class CameraController : MonoBehaviour {
     private Vector3 startScale;
     private int activeLayer = 1;
     /// <summary>
-    /// Highest valid value of activeLayer: layers 0 to 7 inclusive are cycled, so
-    /// ships needs at least eight entries.
+    /// Highest valid value of activeLayer: layers 0 to 7 inclusive are cycled, one for each
+    /// of the eight ships.
     /// </summary>
     private int lastLayer = 7;
     private float movementRate;
@@ -179,9 +179,9 @@ public class CameraController : MonoBehaviour {
                     sound1701D.maxDistance *= 500f;
                     sound1701DBridge.maxDistance *= 500f;
                     sound1701JJ.maxDistance *= 500f;
-                    // Only the lights of the currently shown ship are rescaled; after a warp the
-                    // new ship's lights keep the range they already had.
-                    foreach (Light light in ships[activeLayer].GetComponentsInChildren<Light>())
+                    // The lights of every ship are rescaled, so a ship warped to later has the
+                    // same range as the one shown now.
+                    foreach (Light light in allShips.GetComponentsInChildren<Light>())
                     {
                         light.range *= 500f;
                     }
@@ -197,7 +197,7 @@ public class CameraController : MonoBehaviour {
                     sound1701D.maxDistance /= 500f;
                     sound1701DBridge.maxDistance /= 500f;
                     sound1701JJ.maxDistance /= 500f;
-                    foreach (Light light in ships[activeLayer].GetComponentsInChildren<Light>())
+                    foreach (Light light in allShips.GetComponentsInChildren<Light>())
                     {
                         light.range /= 500f;
                     }

@@ -101,6 +101,8 @@ public class ViewerTests : IDisposable {
         foreach (string key in new[] { "ships.position", "ships.scale", "sound1701.maxDistance", "light.range" }) {
             Assert.Equal(start[key], back[key]);
         }
+        Assert.Equal("5000", Run("menu left", "pad left 1", "wait 460")["light.range"]);
+        Assert.Equal("10", Run("menu right")["light.range"]);
     }
 
     [Theory]
