@@ -292,7 +292,7 @@ public class CameraController : MonoBehaviour {
             } else {
                 // The shrink covers the time left in the run, so it ends near the end; shrinkLerp
                 // can slightly exceed 1, which Lerp clamps.
-                shrinkLerp += Time.deltaTime / ( ( warpDuration - startShrink ) / Time.timeScale );
+                shrinkLerp += Time.deltaTime / ( ( warpDuration * ( 1f - startShrink ) ) / Time.timeScale );
                 allShips.localScale = Vector3.Lerp( stretchScale, shrinkScale, shrinkLerp );
             }
             yield return null;
