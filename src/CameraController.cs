@@ -511,7 +511,7 @@ public class CameraController : MonoBehaviour {
                 // Save the PNG
                 byte[] bytes = screenShot.EncodeToPNG();
                 System.IO.File.WriteAllBytes(Application.dataPath + "/../" + fileName, bytes);
-                Destroy(rt);
+                Destroy(screenShot);
                 VRSettings.showDeviceView = isShowing;
 
                 // Restore camera
