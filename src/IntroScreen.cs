@@ -22,8 +22,6 @@ public class IntroScreen : MonoBehaviour {
     
 	// Use this for initialization
 	private void Awake () {
-        // Goes black at once so the scene is hidden until Start fades it in over 3 seconds.
-        StartCoroutine(FadeCamera(true, 0f));
         // Both SteamVR checks must pass for the Vive rig; otherwise the Oculus rig is used and
         // SteamVR fades are skipped.
         if (SteamVR.instance != null && SteamVR.enabled)
@@ -46,6 +44,8 @@ public class IntroScreen : MonoBehaviour {
             oculusObjects.SetActive(true);
             isOculus = true;
         }
+        // Goes black at once so the scene is hidden until Start fades it in over 3 seconds.
+        StartCoroutine(FadeCamera(true, 0f));
     }
 
     private void Start () {
