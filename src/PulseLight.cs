@@ -12,7 +12,7 @@ public class PulseLight : MonoBehaviour {
     private Color[] _highColors;
     private float t;
     private bool isVisible;
-    private bool isOn;
+    private bool isOn = true;
 
     private void Awake() {
         _renderer = GetComponent<Renderer>();
